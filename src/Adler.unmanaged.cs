@@ -8,23 +8,23 @@ namespace UnmanagedTibiaExtensions
 {
     public static class Adler
     {
-        unsafe static public UInt32 CalculateChecksum(byte[] Data, UInt32 Offset, UInt32 Length)
+        static public UInt32 CalculateChecksum(byte[] Data, UInt32 Offset, UInt32 Length)
         {
             UInt32 Position = Offset; // Position of our array
             UInt32 S1 = 1; // Our starting checksum
-            UInt32 S2 = 0; // Our starting checksum in the second run
+            UInt32 S2 = 0; // Our starting running sum
             if (Length != 0)
             {
                 do
                 {
-                    UInt32 CalculatedSomething; // Size of the current block
+                    UInt32 BlockLength; // Size of the current block
                     if (Length > 5552)
-                        CalculatedSomething = 5552; // Largest block that cannot overflow the sums
+                        BlockLength = 5552; // Largest block that cannot overflow the sums
                     else // Otherwise no need of that check
-                        CalculatedSomething = Length;
+                        BlockLength = Length;
 
-                    UInt32 Something1 = CalculatedSomething; // Copy current length to something else
-                    Length = Length - CalculatedSomething; // Remove what we calculated from the length
+                    UInt32 BlockRemaining = BlockLength; // Bytes left in the current block
+                    Length = Length - BlockLength; // Remove what we calculated from the length
 
                     do
                     {
@@ -33,9 +33,9 @@ namespace UnmanagedTibiaExtensions
                         Position = Position + 1; // Increase position
                         S2 = S1 + S2; // Add the running sum
 
-                        Something1 = Something1 - 1; // One byte less in this block
+                        BlockRemaining = BlockRemaining - 1; // One byte less in this block
                     }
-                    while (Something1 != 0); // If its not 0, do the check again until it reaches 0
+                    while (BlockRemaining != 0); // If its not 0, do the check again until it reaches 0
                     // Reduce both sums modulo 65521 using 32 bit wrap-around
                     S1 = (S1 / 65521) * 4294901775 + S1;
                     // 4294901775 is 2^32 minus 65521, so adding the quotient times it wraps to
