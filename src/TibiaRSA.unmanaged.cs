@@ -34,7 +34,7 @@ namespace UnmanagedTibiaExtensions
                 // Completed stays false only if Construct threw, so the raw block is released
                 // before that exception goes on.
                 if (!Completed)
-                    NativeHeap.Delete((void*)Allocated);
+                    NativeHeap.Delete(Allocated);
             }
 
             RSAInstance = Constructed;
@@ -72,7 +72,7 @@ namespace UnmanagedTibiaExtensions
             if (Instance != null)
             {
                 Instance->Destroy();
-                NativeHeap.Delete((void*)Instance);
+                NativeHeap.Delete(Instance);
             }
         }
 
@@ -104,7 +104,7 @@ namespace UnmanagedTibiaExtensions
         /// <summary>
         /// With disposing false nothing is released.
         /// </summary>
-        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual unsafe void Dispose(bool disposing)
         {
             if (disposing)
             {
@@ -112,7 +112,7 @@ namespace UnmanagedTibiaExtensions
                 if (Instance != null)
                 {
                     Instance->Destroy();
-                    NativeHeap.Delete((void*)Instance);
+                    NativeHeap.Delete(Instance);
                     RSAInstance = null;
                 }
             }
